@@ -182,7 +182,7 @@ namespace AutoLegacy
                 string t = m.GetType().Name;
                 if (t.StartsWith("EventTipInfoPanel"))      { cand = m; candKind = "tip"; break; }
                 if (t.StartsWith("EventGInfoPanel") && t.Length > "EventGInfoPanel".Length) { cand = m; candKind = "event"; continue; }
-                if (t == "EventGInfoPanel" && cand == null) { cand = m; candKind = "event"; continue; }
+                if (t == "EventGInfoPanel" && (cand == null || candKind == "big")) { cand = m; candKind = "event"; continue; }
                 if (t == "BigEventPanel" && cand == null)   { cand = m; candKind = "big"; continue; }
                 if (t.EndsWith("Panel") && t.Length > 5) unknown.Add(t);
             }

@@ -46,6 +46,8 @@ namespace AutoLegacy
         {
             try
             {
+                // The first entry of a session loads its slot's log first, so it is not overwritten.
+                if (_slot == null) SyncSlot();
                 Entries.Add(new DEntry { Date = GameDate(), Module = module, Text = text });
                 if (Entries.Count > 400) Entries.RemoveRange(0, Entries.Count - 400);
                 if (AutoLegacyPlugin.Log != null) AutoLegacyPlugin.Log.LogInfo("[" + module + "] " + text);
