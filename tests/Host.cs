@@ -24,6 +24,7 @@ namespace AutoLegacy.Tests
         {
             Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "autolegacy-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Paths.ConfigPath);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Paths.ConfigPath, true);
             File.WriteAllText(CfgPath, "[3. Modules]\nHealCost = 800\n");
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
