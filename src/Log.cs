@@ -46,8 +46,9 @@ namespace AutoLegacy
         {
             try
             {
-                // The first entry of a session loads its slot's log first, so it is not overwritten.
-                if (_slot == null) SyncSlot();
+                // Each entry first loads the current slot's log, so a newly loaded save's log is
+                // neither overwritten nor given another save's entries.
+                SyncSlot();
                 Entries.Add(new DEntry { Date = GameDate(), Module = module, Text = text });
                 if (Entries.Count > 400) Entries.RemoveRange(0, Entries.Count - 400);
                 if (AutoLegacyPlugin.Log != null) AutoLegacyPlugin.Log.LogInfo("[" + module + "] " + text);
@@ -81,8 +82,8 @@ namespace AutoLegacy
         }
 
         /// <summary>
-        /// Runs at the start of each month tick. A change of slot swaps in that slot's log, so one
-        /// save's entries never show in another.
+        /// Runs before each entry and at the start of each month tick. A change of slot swaps in
+        /// that slot's log, so one save's entries never show in another.
         /// </summary>
         internal static void SyncSlot()
         {

@@ -194,6 +194,10 @@ namespace AutoLegacy.Tests
             DLog.Add("aquarium", "now");
             Assert.Equal(new[] { "earlier", "now" }, DLog.Entries.Select(e => e.Text));
             Assert.Contains("\tearlier", File.ReadAllText(Path.Combine(BepInEx.Paths.ConfigPath, "AutoLegacy.Log.test.txt")));
+            Mainload.CunDangIndex_now = "other";
+            DLog.Add("aquarium", "later");
+            Assert.Equal(new[] { "later" }, DLog.Entries.Select(e => e.Text));
+            Assert.DoesNotContain("later", File.ReadAllText(Path.Combine(BepInEx.Paths.ConfigPath, "AutoLegacy.Log.test.txt")));
         }
 
         [Fact]
