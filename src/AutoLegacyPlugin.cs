@@ -340,13 +340,13 @@ namespace AutoLegacy
         private static void HealPool(List<List<string>> pool, int cls)
         {
             if (pool == null) return;
-            int F_NAME0 = cls == 0 ? 4 : 2;
+            int nameField = cls == 0 ? 4 : 2;
             for (int i = 0; i < pool.Count; i++)
             {
                 List<string> row = pool[i];
                 int st = StateIdOf(row);
                 if (!IsSickState(st)) continue;
-                string who = Tok(RowField(row, F_NAME0), 0);
+                string who = Tok(RowField(row, nameField), 0);
                 string what = StateName(st);
                 try
                 {
@@ -367,8 +367,8 @@ namespace AutoLegacy
         /// </summary>
         internal static bool IsSingle(List<string> row, int infoField)
         {
-            string sx = Tok(RowField(row, infoField), 9);
-            return sx == "" || sx == "null" || sx == "0";
+            string spouse = Tok(RowField(row, infoField), 9);
+            return spouse == "" || spouse == "null" || spouse == "0";
         }
 
         // One plan per single adult man of the family: the youngest single woman in
