@@ -8,7 +8,7 @@ namespace AutoLegacy
     /// </summary>
     internal static class Localizer
     {
-        private static readonly Dictionary<string, string[]> S = new Dictionary<string, string[]>
+        private static readonly Dictionary<string, string[]> Strings = new Dictionary<string, string[]>
         {
             { "aquarium",     new string[]{" AQUARIUM (full auto)", " BỂ CÁ (tự chơi hoàn toàn)"} },
             { "autoheal",     new string[]{" Auto heal", " Tự chữa bệnh"} },
@@ -46,7 +46,7 @@ namespace AutoLegacy
         internal static string Translate(string key)
         {
             string[] row;
-            if (!S.TryGetValue(key, out row)) return key;
+            if (!Strings.TryGetValue(key, out row)) return key;
             return (AutoLegacyPlugin.Language == null || AutoLegacyPlugin.Language.Value == Lang.VI) ? row[1] : row[0];
         }
 
